@@ -101,8 +101,7 @@ namespace FC_Console
 
             fc.ContinueExecution += new FC_netlib.FileCalc.ContinueEventHandler(c_ContinueExecution);
 
-            // On a zero-length array, fixed yields a null pointer. So an omitted output path, and
-            // the always-empty fifth argument, reach the library as null pointers rather than as
+            // An omitted output path, and the always-empty fifth argument, reach the library as
             // empty strings.
             fixed (sbyte* pPath1 = arrArg1)
             {
@@ -141,10 +140,10 @@ namespace FC_Console
         {
             System.Text.ASCIIEncoding asen = new System.Text.ASCIIEncoding();
             // ASCIIEncoding replaces every non-ASCII character with '?', so a path containing such
-            // characters reaches the library altered. Each array holds exactly the encoded bytes,
-            // with no trailing zero added.
+            // characters reaches the library altered. Each array holds the encoded bytes and the
+            // trailing zero that the library reads up to.
             byte[] bta = asen.GetBytes(strIn);
-            sbyte[] arr = new sbyte[bta.Length];
+            sbyte[] arr = new sbyte[bta.Length + 1];
             Buffer.BlockCopy(bta, 0, arr, 0, bta.Length);
             return arr;
         }

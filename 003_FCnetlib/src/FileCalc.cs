@@ -1,5 +1,8 @@
 namespace FC_netlib
 {
+    using System;
+    using System.IO;
+    using System.Numerics;
     using System.Runtime.InteropServices;
 
     public class FileCalc
@@ -30,6 +33,114 @@ namespace FC_netlib
         #endregion
 
         /// <summary>
+        /// Runs one operation on files named by zero-terminated ASCII strings, as StringToSbyteArray
+        /// makes them; a null pointer is an empty string. "+", "-", "*" and "/" write to resultFile
+        /// (a remainder that is not zero to resultFile + ".REM"), "d" and "b" write to file2, and
+        /// "c" writes nothing. Returns 0, for "c" 1, 2 or 3, and -1 when the host cancels.
+        /// </summary>
+        public unsafe int fnFCLib(sbyte* file1, sbyte* op, sbyte* file2, sbyte* resultFile, sbyte* misc)
+        {
+            string path1 = new string(file1);
+            string path2 = new string(file2);
+            string resultPath = new string(resultFile);
+            NativeModule.Op = new string(op);
+            switch (NativeModule.Op)
+            {
+                case "d":
+                    File.WriteAllText(path2, new BigInteger(File.ReadAllBytes(path1), true).ToString());
+                    return 0;
+                case "b":
+                    File.WriteAllBytes(path2, BigInteger.Parse(File.ReadAllText(path1)).ToByteArray(true));
+                    return 0;
+                case "c":
+                    int order = new BigInteger(File.ReadAllBytes(path1), true).CompareTo(new BigInteger(File.ReadAllBytes(path2), true));
+                    return order > 0 ? 1 : order < 0 ? 2 : 3;
+                case "+":
+                case "-":
+                case "*":
+                case "/":
+                    break;
+                default:
+                    return 0;
+            }
+
+            byte[] arr1 = File.ReadAllBytes(path1);
+            byte[] arr2 = File.ReadAllBytes(path2);
+            // Both operands are zero-padded to Size, with one more zero byte for a carry.
+            NativeModule.Size = Math.Max(arr1.Length, arr2.Length);
+            NativeModule.SizeSig = arr2.AsSpan().LastIndexOfAnyExcept((byte) 0) + 1;
+            NativeModule.Bit = NativeModule.Size;
+            NativeModule.InputSize = NativeModule.Size;
+            NativeModule.Div = 0;
+            NativeModule.File1 = (byte*) NativeModule.Allocate((uint) NativeModule.Size + 1);
+            NativeModule.File2 = (byte*) NativeModule.Allocate((uint) NativeModule.Size + 1);
+            NativeModule.TempF1 = null;
+            NativeModule.DivResult = null;
+            arr1.CopyTo(new Span<byte>(NativeModule.File1, arr1.Length));
+            arr2.CopyTo(new Span<byte>(NativeModule.File2, arr2.Length));
+            try
+            {
+                switch (NativeModule.Op)
+                {
+                    case "+":
+                        if (this.Adder(NativeModule.File1, NativeModule.File2, 0) == -1)
+                        {
+                            return -1;
+                        }
+                        WriteNumber(resultPath, NativeModule.File2, NativeModule.Size + 1);
+                        break;
+                    case "-":
+                        NativeModule.Complement(NativeModule.File2);
+                        NativeModule.Div = 1;
+                        if (this.Adder(NativeModule.File2, NativeModule.File1, 1) == -1)
+                        {
+                            return -1;
+                        }
+                        WriteNumber(resultPath, NativeModule.File1, NativeModule.Size);
+                        break;
+                    case "*":
+                        // The product and the one bit that Mult shifts too far.
+                        NativeModule.InputSize = (2 * NativeModule.Size) + 1;
+                        NativeModule.TempF1 = (byte*) NativeModule.Allocate((uint) NativeModule.InputSize);
+                        if (this.Mult() == -1)
+                        {
+                            return -1;
+                        }
+                        WriteNumber(resultPath, NativeModule.TempF1, NativeModule.InputSize);
+                        break;
+                    case "/":
+                        if (this.Divide() == -1)
+                        {
+                            return -1;
+                        }
+                        WriteNumber(resultPath, NativeModule.DivResult, NativeModule.Size);
+                        if (new ReadOnlySpan<byte>(NativeModule.File1, NativeModule.Size).ContainsAnyExcept((byte) 0))
+                        {
+                            WriteNumber(resultPath + ".REM", NativeModule.File1, NativeModule.Size);
+                        }
+                        break;
+                }
+            }
+            finally
+            {
+                NativeMemory.Free(NativeModule.File1);
+                NativeMemory.Free(NativeModule.File2);
+                NativeMemory.Free(NativeModule.TempF1);
+                NativeMemory.Free(NativeModule.DivResult);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Writes the first length bytes of the number, less its high zero bytes.
+        /// </summary>
+        private static unsafe void WriteNumber(string path, byte* number, int length)
+        {
+            ReadOnlySpan<byte> bytes = new ReadOnlySpan<byte>(number, length);
+            File.WriteAllBytes(path, bytes.Slice(0, bytes.LastIndexOfAnyExcept((byte) 0) + 1));
+        }
+
+        /// <summary>
         /// Long division one bit at a time. It returns 0 when done and -1 if the host cancels. The
         /// quotient builds up in DivResult, and File1 is reduced in place by each subtraction.
         /// </summary>
@@ -58,7 +169,11 @@ namespace FC_netlib
             /* Justify the divisor until its top bit is set */
             val = 1;
             NativeModule.DivSize = NativeModule.Size;
-            // This loop needs a nonzero byte at Size - 1, or it never ends.
+            // A zero divisor has no bit to bring to the top, so it is refused before the loop.
+            if (NativeModule.SizeSig == 0)
+            {
+                throw new DivideByZeroException();
+            }
             while (val != 0)
             {
                 byte top = NativeModule.File2[NativeModule.Size - 1];

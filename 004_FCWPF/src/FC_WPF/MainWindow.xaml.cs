@@ -400,7 +400,7 @@ namespace FC_WPF
 
         private void btnOpenHelp_Click(object sender, RoutedEventArgs e)
         {
-            wpfHelpProvider.ShowPelnorHelp(this);
+            wpfHelpProvider.ShowZendatiaHelp(this);
         }
     }
 }
