@@ -38,9 +38,10 @@ namespace GalviTix
                 writer.WriteLine("Error    : " + objException.Message);
                 writer.WriteLine("Stack    : " + objException.StackTrace);
                 writer.WriteLine("Source   : " + objException.Source);
-                // A failure while writing, including an exception with no TargetSite, falls
-                // through to the catch below, which shows both messages but logs nothing.
-                writer.WriteLine("Target   : " + objException.TargetSite.Name);
+                // An exception that was never thrown has no TargetSite, and its target is left
+                // blank. A failure while writing falls through to the catch below, which shows
+                // both messages.
+                writer.WriteLine("Target   : " + objException.TargetSite?.Name);
 
                 // The writer is flushed and closed before the message box appears, so the entry is
                 // on disk while the modal box is waiting.

@@ -66,9 +66,8 @@ namespace GalviTix
                 }
             }
 
-            // A cancelled dialog returns an empty string rather than the previous value, so
-            // cancelling clears the property.
-            return string.Empty;
+            // A cancelled dialog returns the previous value, so cancelling keeps the property.
+            return value;
         }
                
     }
@@ -125,9 +124,8 @@ namespace GalviTix
                 }
             }
 
-            // Cancelling returns an empty string, which clears the folder property instead of
-            // keeping the old value.
-            return string.Empty;
+            // Cancelling returns the previous value, so the folder property is kept.
+            return value;
         }
                
     }
@@ -300,12 +298,13 @@ namespace GalviTix
         /// <summary>
         /// All of these are attached properties, so any element can carry them.
         /// UseZendatiaAddInHelpFile defaults to true, which means help pages are built from IDs
-        /// unless an element switches this off.
+        /// unless an element switches this off. UseFormPageDescription defaults to true and
+        /// HelpNavigator to AssociateIndex, the fallbacks that the help handlers name.
         /// </summary>
         static HelpProviderControl()
         {
-            UseFormPageDescription = DependencyProperty.RegisterAttached("UseFormPageDescription", typeof(bool), typeof(HelpProviderControl), null);
-            dpHelpNavigator = DependencyProperty.RegisterAttached("HelpNavigator", typeof(System.Windows.Forms.HelpNavigator), typeof(HelpProviderControl), null);
+            UseFormPageDescription = DependencyProperty.RegisterAttached("UseFormPageDescription", typeof(bool), typeof(HelpProviderControl), new PropertyMetadata(true));
+            dpHelpNavigator = DependencyProperty.RegisterAttached("HelpNavigator", typeof(System.Windows.Forms.HelpNavigator), typeof(HelpProviderControl), new PropertyMetadata(System.Windows.Forms.HelpNavigator.AssociateIndex));
             UseZendatiaAddInHelpFile = DependencyProperty.RegisterAttached("UseZendatiaAddInHelpFile", typeof(bool), typeof(HelpProviderControl), new PropertyMetadata(true));
             HelpKeyword = DependencyProperty.RegisterAttached("HelpKeyword", typeof(string), typeof(HelpProviderControl), null);
             ShowHelp = DependencyProperty.RegisterAttached("ShowHelp", typeof(bool), typeof(HelpProviderControl), null);
@@ -313,12 +312,18 @@ namespace GalviTix
             ControlIDProperty = DependencyProperty.RegisterAttached("ControlID", typeof(string), typeof(HelpProviderControl), null);
         }
 
+        private static bool mbHelpBindingRegistered;
+
         public HelpProviderControl()
         {
-            // This registers a class binding for all FrameworkElements, and it does so once for
-            // each instance of this control that is constructed.
-            CommandManager.RegisterClassCommandBinding(typeof(FrameworkElement),
-                new CommandBinding(ApplicationCommands.Help, Executed, CanExecute));
+            // This registers a class binding for all FrameworkElements, once, when the first
+            // instance of this control is constructed.
+            if (!mbHelpBindingRegistered)
+            {
+                CommandManager.RegisterClassCommandBinding(typeof(FrameworkElement),
+                    new CommandBinding(ApplicationCommands.Help, Executed, CanExecute));
+                mbHelpBindingRegistered = true;
+            }
         }
         
         /// <summary>
@@ -337,11 +342,10 @@ namespace GalviTix
 
         private static void Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // This throws if the element is not inside a Window, because win is dereferenced
-            // further down.
+            // An element that is not inside a Window has no help provider, so no help is shown.
             Window win = Window.GetWindow((FrameworkElement)sender);
 
-            HelpProviderControl ctrlHelpProvider = FindWindowsHelpProviderControl(win);
+            HelpProviderControl ctrlHelpProvider = win == null ? null : FindWindowsHelpProviderControl(win);
 
             if (ctrlHelpProvider != null)
             {
@@ -349,9 +353,8 @@ namespace GalviTix
                 // example "/html/.htm".
                 string strFormPath = (string)win.GetValue(ControlIDProperty) ?? "";
                 string strID = (string)((FrameworkElement)sender).GetValue(ControlIDProperty) ?? "";
-                // GetValue returns the property default rather than null, so these null fallbacks
-                // apply only if the default itself is null. For a bool with no metadata the
-                // default is false.
+                // GetValue returns the property default rather than null, and the defaults
+                // registered in the static constructor are these same fallbacks.
                 bool bFormPageDescription = (bool)(((FrameworkElement)sender).GetValue(UseFormPageDescription) ?? true);
                 bool bUseZendatiaAddInHelpFile = (bool)(((FrameworkElement)sender).GetValue(UseZendatiaAddInHelpFile) ?? true);
                 System.Windows.Forms.HelpNavigator helpNav = (System.Windows.Forms.HelpNavigator)(((FrameworkElement)sender).GetValue(dpHelpNavigator)
@@ -391,15 +394,17 @@ namespace GalviTix
         }
 
         /// <summary>
-        /// This is the same page choice as the F1 handler, but it is called directly. Unlike that
-        /// handler, it does not check for a null window or a missing help provider before using
-        /// them.
+        /// This is the same page choice as the F1 handler, but it is called directly. Like that
+        /// handler, it shows nothing for an element outside a window or in a window with no help
+        /// provider.
         /// </summary>
         public void ShowZendatiaHelp(FrameworkElement ctrl)
         {
             Window win = Window.GetWindow((FrameworkElement)ctrl);
 
-            HelpProviderControl ctrlHelpProvider = FindWindowsHelpProviderControl(win);
+            HelpProviderControl ctrlHelpProvider = win == null ? null : FindWindowsHelpProviderControl(win);
+            if (ctrlHelpProvider == null)
+                return;
 
             string strFormPath = (string)win.GetValue(ControlIDProperty) ?? "";
             string strID = (string)((FrameworkElement)ctrl).GetValue(ControlIDProperty) ?? "";
@@ -465,15 +470,15 @@ namespace GalviTix
         }
 
         /// <summary>
-        /// Every render pass creates a new command and adds another Alt+F1 binding to the window.
-        /// _hssc always holds the command from the latest pass.
+        /// The first render pass inside a window creates the command and adds the Alt+F1 binding
+        /// to the window. Later passes keep that command and add no further binding.
         /// </summary>
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
             var win = Window.GetWindow(this);
 
-            if (win != null)
+            if (win != null && _hssc == null)
             {
                 HelpScreenShotCommand hssc = new HelpScreenShotCommand(
                     win,

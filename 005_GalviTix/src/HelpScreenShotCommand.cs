@@ -235,10 +235,10 @@ namespace GalviTix
                 // nothing and shows no message.
                 if (Debugger.IsAttached)
                 {
-                // The list is reset so that a second run numbers every control again. The
-                // DataTables are not cleared here, so their rows build up across runs of the same
-                // command.
+                // The list and the DataTables are reset so that a second run of the same command
+                // numbers and captures every control again.
                 mlstControlNamesInTable = new List<string>();
+                mds.Clear();
 
                 mstrFormFullName = WinIn.GetValue(HelpProviderControl.ControlIDProperty).ToString();
 
@@ -263,11 +263,13 @@ namespace GalviTix
                 Guid FormImageKey = Guid.NewGuid();
 
                 //Actually capture the image of the form
-                int iWidth = (int)WinIn.Width;
-                int iHeight = (int)WinIn.Height;
+                // The rendered size, since Width or Height is NaN when the window sizes to its
+                // content or has no explicit size.
+                int iWidth = (int)WinIn.ActualWidth;
+                int iHeight = (int)WinIn.ActualHeight;
                 
-                Bitmap bmWinIn = new Bitmap(iWidth, iHeight);
-                Graphics gr = Graphics.FromImage(bmWinIn);
+                using Bitmap bmWinIn = new Bitmap(iWidth, iHeight);
+                using Graphics gr = Graphics.FromImage(bmWinIn);
                 // Copies the window's screen pixels from its Left/Top position, so anything
                 // covering the window ends up in the image. The size comes from WinIn, but the
                 // position comes from mWindow, so both are expected to be the same window.
@@ -621,11 +623,10 @@ namespace GalviTix
                                     // Any other type throws here, and the catch logs it, which
                                     // ends this branch.
                                     ItemCollection ic = (ItemCollection)oCurrent;
-                                    ic.MoveCurrentToFirst();
-                                    // Calling MoveCurrentToNext straight after MoveCurrentToFirst
-                                    // moves past the first item, so the loop starts at the second
-                                    // page. The first page is left to the rows already recorded
-                                    // for the enclosing image.
+                                    // Before the first item, so that MoveCurrentToNext starts the
+                                    // loop at the first page. A page already visible in the
+                                    // enclosing image is skipped below.
+                                    ic.MoveCurrentToPosition(-1);
                                     while (ic.MoveCurrentToNext())
                                     {
                                         FrameworkElement feCurrentTabItem = (FrameworkElement)ic.CurrentItem;
@@ -663,7 +664,7 @@ namespace GalviTix
                                                 int ActualHeight = (int)fe.ActualHeight;
                                                 int ActualWidth = (int)fe.ActualWidth;
                                                 string strImageFile = feCurrentTabItem.GetValue(HelpProviderControl.ControlIDProperty).ToString() + ".png";
-                                                FileStream stream5 =
+                                                using FileStream stream5 =
                                                     new FileStream(GuiDocFormPath + mstrFormFullName + @"\" 
                                                         + strImageFile, FileMode.Create);
 
@@ -716,8 +717,10 @@ namespace GalviTix
                                             }
                                         }
                                         // Recurses even when the page has no id, using the
-                                        // PathDescription built for this page.
-                                        GetTabBitmaps(feCurrentTabItem, lBonp, bonpCurrent.PathDescription, ImageKey);
+                                        // PathDescription built for this page, or else the
+                                        // enclosing path.
+                                        GetTabBitmaps(feCurrentTabItem, lBonp, bonpCurrent.PathDescription ?? TabPath, ImageKey);
+                                        bmCurrent.Dispose();
                                     }
                                 }
 
