@@ -65,6 +65,12 @@ namespace FileCalculator.Tests
         }
 
         [Fact]
+        public void EachStringEndsWithTheZeroThatTheLibraryReadsUpTo()
+        {
+            Assert.Equal(new sbyte[] { (sbyte) 'a', (sbyte) '.', (sbyte) 'b', 0 }, StringToSByte.StringToSbyteArray("a.b"));
+        }
+
+        [Fact]
         public void AZeroDivisorThrows()
         {
             File.WriteAllBytes(PathOf("z.bin"), new byte[] { 0, 0 });
