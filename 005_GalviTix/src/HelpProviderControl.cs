@@ -345,7 +345,7 @@ namespace GalviTix
             // An element that is not inside a Window has no help provider, so no help is shown.
             Window win = Window.GetWindow((FrameworkElement)sender);
 
-            HelpProviderControl ctrlHelpProvider = win == null ? null : FindWindowsHelpProviderControl(win);
+            HelpProviderControl ctrlHelpProvider = FindWindowsHelpProviderControl(win);
 
             if (ctrlHelpProvider != null)
             {
@@ -402,7 +402,7 @@ namespace GalviTix
         {
             Window win = Window.GetWindow((FrameworkElement)ctrl);
 
-            HelpProviderControl ctrlHelpProvider = win == null ? null : FindWindowsHelpProviderControl(win);
+            HelpProviderControl ctrlHelpProvider = FindWindowsHelpProviderControl(win);
             if (ctrlHelpProvider == null)
                 return;
 
@@ -443,11 +443,13 @@ namespace GalviTix
         /// <summary>
         /// The logical tree is searched depth first and the first HelpProviderControl found is
         /// returned. If a window has several, the earliest in tree order wins, and null is returned
-        /// if there are none.
+        /// if there are none, or no window.
         /// </summary>
         private static HelpProviderControl FindWindowsHelpProviderControl(FrameworkElement feIn)
         {
             HelpProviderControl ctrlHelpProvider = null;
+            if (feIn == null)
+                return null;
             foreach (var child in LogicalTreeHelper.GetChildren(feIn))
             {
                 if (child is FrameworkElement)
